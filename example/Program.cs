@@ -1,0 +1,108 @@
+// The host's part, which the loader and the game do for the real mod: loads the mod as the loader does,
+// and carries the game's requests and answers between the stand-ins of its client and server.
+using System.Globalization;
+using System.Reflection;
+using Bifrost.Cooked;
+using MelonLoader;
+using Mimic;
+using Mimic.Actors;
+using ReluProtocol.Enum;
+using UnityEngine;
+
+var host = new Host();
+Console.WriteLine(host.Show());
+for (string? line; (line = Console.ReadLine()) != null;) Console.WriteLine("> " + line + "\n" + host.Do(line));
+
+/// <summary>A player holding the shotgun (slot 0) beside a pistol (1) and shells (2), all on the host's own server.</summary>
+public sealed class Host
+{
+    private static MelonMod? mod;
+    public readonly VPlayer Server = new() { ObjectID = 1 };
+    public readonly ProtoActor Actor = new(avatar: true) { ActorType = ActorType.Player };
+    public readonly EquipmentItemElement Shotgun = new() { ItemMasterID = 1300 }, Pistol = new() { ItemMasterID = 1400 };
+    public readonly ItemElement Shells = new() { ItemMasterID = 3000, Count = 12 };
+    public readonly List<UIPrefab_Inventory.Slot> Slots = [new(), new(), new()];
+    public readonly Animator PuppetAnimator = new(), WeaponAnimator = new();
+    private readonly PuppetScript puppet;
+    private readonly SocketAttachable socket;
+    public SkillContextBaseInfo? Context;
+    public string Answer = "-";
+
+    public Host(bool inventoryUi = true)
+    {
+        _ = Mod;
+        Hub.s = new Hub();
+        Shotgun.SetAmount(2);
+        Pistol.SetAmount(8);
+        var items = Server.InventoryControlUnit.GetAllItemElements();
+        (items[0], items[1], items[2]) = (Shotgun, Pistol, Shells);
+        Actor.Items = [new(Shotgun), new(Pistol), new(Shells)];
+        puppet = new PuppetScript(Actor, PuppetAnimator);
+        socket = new SocketAttachable(Actor, WeaponAnimator);
+        Hub.Main = new GameMainBase(Actor, inventoryUi ? new UIPrefab_Inventory(Slots) : null);
+        ProtoActor.SkillHelper.Send = Use;
+        Hub.Main.UpdateInventoryUI(Actor);
+    }
+
+    /// <summary>The loader's part: read MelonInfo, create the mod, apply its patches once, initialize it.</summary>
+    public static MelonMod Mod => mod ??= Load();
+
+    private static MelonMod Load()
+    {
+        var assembly = Assembly.Load("ShotgunPlus");
+        var melon = (MelonMod)Activator.CreateInstance(assembly.GetCustomAttribute<MelonInfoAttribute>()!.SystemType, true)!;
+        melon.HarmonyInstance.PatchAll(assembly);
+        melon.OnInitializeMelon();
+        return melon;
+    }
+
+    public string Do(string line)
+    {
+        var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        var held = Actor.GetSelectedInventoryItem();
+        var number = words.Length > 1 && int.TryParse(words[1], out var value) ? value : 0;
+        switch (words.FirstOrDefault())
+        {
+            case "set" when words.Length == 3:
+                var entry = MelonPreferences.CreateCategory("ShotgunPlus").Entries.First(entry => entry.Identifier == words[1]);
+                entry.BoxedValue = Convert.ChangeType(words[2], entry.BoxedValue!.GetType(), CultureInfo.InvariantCulture);
+                return Show();
+            case "magazine": Shotgun.SetAmount(number); break;
+            case "bullets": Shells.Count = number; break;
+            case "hold": Server.InventoryControlUnit.CurrentInventorySlot = Actor.SelectedSlot = number; break;
+            case "fire" when held?.MasterInfo is ItemEquipmentInfo info: Actor.TryUseEquipSkill(info, held, 0); break;
+            case "reload" when held?.MasterInfo is ItemEquipmentInfo info: Actor.Helper.UseSkill(info.ReloadSkillMasterID); break;
+            case "frame":
+                Time.timeAsDouble += words.Length > 1 ? double.Parse(words[1], CultureInfo.InvariantCulture) : .1;
+                Mod.OnUpdate();
+                return Show();
+            case "show": return Show();
+            default: return "actions: set NAME VALUE, magazine N, bullets N, hold SLOT, fire, reload, frame [SECONDS], show";
+        }
+        Hub.Main?.UpdateInventoryUI(Actor);
+        return Show();
+    }
+
+    /// <summary>The server's part of a skill request, then the answer that every client plays.</summary>
+    private void Use(ProtoActor actor, int skill)
+    {
+        var reload = skill == (actor.GetSelectedInventoryItem()?.MasterInfo as ItemEquipmentInfo)?.ReloadSkillMasterID;
+        Context = new SkillContextBaseInfo(Server, Hub.Data.GetSkillInfo(skill)!, 0, 0, [], default, SkillFlags.None, [], Hub.Data.Anims[skill]);
+        var answer = reload ? Server.InventoryControlUnit.HandleReloadWeapon() : MsgErrorCode.SUCCESS;
+        Answer = $"{answer} to skill {skill}";
+        if (answer != MsgErrorCode.SUCCESS) return;
+        actor.Helper.OnNetUseSkillSig(new UseSkillSig { skillMasterID = skill });
+        puppet.UseSkill(skill);
+        if (reload) socket.OnReload();
+    }
+
+    public string Show()
+    {
+        var helper = Actor.Helper;
+        return $"magazine {Shotgun.RemainAmount}, bullets {Shells.Count}, slots [{string.Join(", ", Slots.Select(slot => slot.stackCount.text))}], "
+            + $"speeds puppet {PuppetAnimator.speed} weapon {WeaponAnimator.speed}, "
+            + (helper.IsUsingSkill() ? $"casting {helper.currentCastingSkillMasterIdCached}" : "idle")
+            + (Context is { } context ? $", context {context.SkillInfo.MasterID} range {context.SkillInfo.MaxRange}/{context.SkillInfo.AllowRange} length {context.AnimInfo.Length}" : "")
+            + $", answer {Answer}, sent {Server.Sent.Count}";
+    }
+}
