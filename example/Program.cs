@@ -27,6 +27,8 @@ public sealed class Host
     private readonly SocketAttachable socket;
     public SkillContextBaseInfo? Context;
     public string Answer = "-";
+    public float TargetDistance = 5, TargetAngle = 10;
+    public long Damage;
 
     public Host(bool inventoryUi = true)
     {
@@ -70,6 +72,9 @@ public sealed class Host
             case "magazine": Shotgun.SetAmount(number); break;
             case "bullets": Shells.Count = number; break;
             case "hold": Server.InventoryControlUnit.CurrentInventorySlot = Actor.SelectedSlot = number; break;
+            case "target" when words.Length == 3:
+                (TargetDistance, TargetAngle) = (float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+                return Show();
             case "fire" when held?.MasterInfo is ItemEquipmentInfo info: Actor.TryUseEquipSkill(info, held, 0); break;
             case "reload" when held?.MasterInfo is ItemEquipmentInfo info: Actor.Helper.UseSkill(info.ReloadSkillMasterID); break;
             case "frame":
@@ -77,20 +82,34 @@ public sealed class Host
                 Mod.OnUpdate();
                 return Show();
             case "show": return Show();
-            default: return "actions: set NAME VALUE, magazine N, bullets N, hold SLOT, fire, reload, frame [SECONDS], show";
+            default: return "actions: set NAME VALUE, magazine N, bullets N, hold SLOT, target DISTANCE DEGREES, fire, reload, frame [SECONDS], show";
         }
         Hub.Main?.UpdateInventoryUI(Actor);
         return Show();
     }
 
-    /// <summary>The server's part of a skill request, then the answer that every client plays.</summary>
+    /// <summary>
+    /// The server's part of a skill request (ammo, context, cooldown, each hit check's pellet on the target
+    /// with its wear), then the answer that every client plays.
+    /// </summary>
     private void Use(ProtoActor actor, int skill)
     {
+        var inventory = Server.InventoryControlUnit;
         var reload = skill == (actor.GetSelectedInventoryItem()?.MasterInfo as ItemEquipmentInfo)?.ReloadSkillMasterID;
-        Context = new SkillContextBaseInfo(Server, Hub.Data.GetSkillInfo(skill)!, 0, 0, [], default, SkillFlags.None, [], Hub.Data.Anims[skill]);
-        var answer = reload ? Server.InventoryControlUnit.HandleReloadWeapon() : MsgErrorCode.SUCCESS;
+        var answer = reload ? inventory.HandleReloadWeapon() : inventory.UseGauge();
         Answer = $"{answer} to skill {skill}";
         if (answer != MsgErrorCode.SUCCESS) return;
+        var info = Hub.Data.GetSkillInfo(skill)!;
+        Context = new SkillContextBaseInfo(Server, info, 0, 0, [], default, SkillFlags.None, [], Hub.Data.Anims[skill]);
+        Server.SetCooldown(skill, info.Cooldown);
+        Damage = 0;
+        foreach (var check in Context.AnimInfo.HitChecks)
+        {
+            var pellet = Context.Copy();
+            if (!pellet.HitCheck(TargetDistance, TargetAngle, check.Reach, check.Angle)) continue;
+            Damage += pellet.CalcDamage();
+            inventory.DecreaseDurability(1);
+        }
         actor.Helper.OnNetUseSkillSig(new UseSkillSig { skillMasterID = skill });
         puppet.UseSkill(skill);
         if (reload) socket.OnReload();
@@ -99,10 +118,11 @@ public sealed class Host
     public string Show()
     {
         var helper = Actor.Helper;
-        return $"magazine {Shotgun.RemainAmount}, bullets {Shells.Count}, slots [{string.Join(", ", Slots.Select(slot => slot.stackCount.text))}], "
+        return $"magazine {Shotgun.RemainAmount}, bullets {Shells.Count}, durability {Shotgun.Durability}, slots [{string.Join(", ", Slots.Select(slot => slot.stackCount.text))}], "
             + $"speeds puppet {PuppetAnimator.speed} weapon {WeaponAnimator.speed}, "
             + (helper.IsUsingSkill() ? $"casting {helper.currentCastingSkillMasterIdCached}" : "idle")
-            + (Context is { } context ? $", context {context.SkillInfo.MasterID} range {context.SkillInfo.MaxRange}/{context.SkillInfo.AllowRange} length {context.AnimInfo.Length}" : "")
+            + (Context is { } context ? $", context {context.SkillInfo.MasterID} range {context.SkillInfo.MaxRange}/{context.SkillInfo.AllowRange} length {context.AnimInfo.Length}"
+                + $" cooldown {Math.Max(0, Server.CooldownEnds[context.SkillInfo.MasterID] - Time.timeAsDouble):0.##}, damage {Damage}" : "")
             + $", answer {Answer}, sent {Server.Sent.Count}";
     }
 }

@@ -25,7 +25,7 @@ public class ModTests
         Assert.Equal("Enabled=True Unbreakable=False AmmoMode=1 SpreadMultiplier=1 ReloadTimeMultiplier=1 DamageMultiplier=1 "
             + "RangeMultiplier=1 CooldownMultiplier=1 ShowInfinity=True",
             string.Join(" ", MelonPreferences.CreateCategory("ShotgunPlus").Entries.Select(entry => $"{entry.Identifier}={entry.BoxedValue}")));
-        Assert.Equal(7, Host.Mod.HarmonyInstance.GetPatchedMethods().Count());
+        Assert.Equal(13, Host.Mod.HarmonyInstance.GetPatchedMethods().Count());
         Assert.Equal("2/∞", host.Slots[0].stackCount.text);
         host.Do("set AmmoMode 2");
         host.Do("frame");
@@ -43,7 +43,7 @@ public class ModTests
         Assert.Equal(8, host.Context!.SkillInfo.MaxRange);
         host = Start("set RangeMultiplier 99", "set AmmoMode 7", "fire");
         Assert.Equal(8, host.Context!.SkillInfo.MaxRange);
-        Assert.Equal("2", host.Slots[0].stackCount.text);
+        Assert.Equal("1", host.Slots[0].stackCount.text);
     }
 
     [Fact]
@@ -84,14 +84,47 @@ public class ModTests
     }
 
     [Theory]
-    [InlineData(1, 5, false)]
-    [InlineData(2, 0, true)]
-    [InlineData(3, 5, true)]
-    [InlineData(3, 0, false)]
-    public void Fire_with_an_empty_magazine_follows_the_ammo_mode(int mode, int bullets, bool used)
+    [InlineData(0, 2, "1 5")]
+    [InlineData(1, 0, "refused")]
+    [InlineData(2, 0, "0 5")]
+    [InlineData(3, 0, "0 4")]
+    public void Fire_follows_the_ammo_mode_on_client_and_server(int mode, int magazine, string after)
     {
-        var host = Start($"set AmmoMode {mode}", "magazine 0", $"bullets {bullets}", "fire");
-        Assert.Equal(used, host.Context != null);
+        var host = Start($"set AmmoMode {mode}", $"magazine {magazine}", "bullets 5", "fire");
+        Assert.Equal(after, host.Context == null ? "refused" : $"{host.Shotgun.RemainAmount} {host.Shells.Count}");
+    }
+
+    [Fact]
+    public void Without_carried_bullets_mode_3_is_refused_on_server_and_client_and_labelled_so()
+    {
+        var host = Start("set AmmoMode 3", "magazine 0", "bullets 0", "fire");
+        Assert.Null(host.Context);
+        Assert.Equal(MsgErrorCode.NoBullet, host.Server.InventoryControlUnit.UseGauge());
+        Assert.Equal("∞/0", host.Slots[0].stackCount.text);
+    }
+
+    [Fact]
+    public void Each_pellet_scales_damage_reach_and_cone()
+    {
+        Assert.Equal(13, Start("set DamageMultiplier 1.25", "fire").Damage);
+        Assert.Equal(10, Start("target 12 10", "set RangeMultiplier 2", "fire").Damage);
+        Assert.Equal(10, Start("target 5 20", "set SpreadMultiplier 2", "fire").Damage);
+    }
+
+    [Fact]
+    public void Cooldown_scales_the_skill_and_the_reload_follows_reload_time()
+    {
+        var host = Start("set CooldownMultiplier 2", "set ReloadTimeMultiplier 0.5", "fire");
+        Assert.Equal(1.6, host.Server.CooldownEnds[13001] - UnityEngine.Time.timeAsDouble, 3);
+        host.Do("reload");
+        Assert.Equal(.5, host.Server.CooldownEnds[13002] - UnityEngine.Time.timeAsDouble, 3);
+    }
+
+    [Fact]
+    public void Unbreakable_keeps_this_weapon_from_combat_wear_only()
+    {
+        var host = Start("set Unbreakable true", "fire", "hold 1", "fire");
+        Assert.Equal((100, 99), (host.Shotgun.Durability, host.Pistol.Durability));
     }
 
     [Fact]

@@ -35,7 +35,8 @@ namespace Bifrost.Cooked
     public class SkillInfo
     {
         public int MasterID, BulletType;
-        public float MaxRange, AllowRange;
+        public float MaxRange, AllowRange, Cooldown;
+        public long Damage;
     }
 
     /// <summary>The shotgun (1300), a pistol (1400) and the shells (3000) that both load.</summary>
@@ -59,9 +60,12 @@ namespace Bifrost.Cooked
             {
                 SkillList = [new() { SkillMasterIDWithGauge = fire }], ReloadSkillMasterID = reload, MaxGauge = gauge, WeaponType = WeaponType.Gun
             };
-            Skills[fire] = new SkillInfo { MasterID = fire, BulletType = 1, MaxRange = range, AllowRange = range + 2 };
-            Skills[reload] = new SkillInfo { MasterID = reload, BulletType = 1 };
-            Anims[fire] = new SkillAnimInfo { Length = .5f, HitChecks = [new AnimNotifyHitCheck { Start = .1f, Duration = .2f }] };
+            Skills[fire] = new SkillInfo { MasterID = fire, BulletType = 1, MaxRange = range, AllowRange = range + 2, Cooldown = .8f, Damage = 10 };
+            Skills[reload] = new SkillInfo { MasterID = reload, BulletType = 1, Cooldown = 1 };
+            Anims[fire] = new SkillAnimInfo
+            {
+                Length = .5f, HitChecks = [new AnimNotifyHitCheck { Start = .1f, Duration = .2f, Reach = range, Angle = 30 }]
+            };
             Anims[reload] = new SkillAnimInfo { Length = 2, ReloadWeapons = [new AnimNotifyInfo { Start = 1.2f }] };
         }
 
@@ -73,7 +77,8 @@ namespace Bifrost.Cooked
 namespace Mimic.Animation
 {
     public class AnimNotifyInfo { public float Start; }
-    public class AnimNotifyHitCheck : AnimNotifyInfo { public float Duration; }
+    /// <summary>A hit check reaches Reach ahead, in a cone of Angle degrees.</summary>
+    public class AnimNotifyHitCheck : AnimNotifyInfo { public float Duration, Reach, Angle; }
     public class AnimNotifyPickedHit : AnimNotifyInfo { public float Duration; }
     public class AnimNotifyNextSkill : AnimNotifyInfo { public float Duration; }
 }

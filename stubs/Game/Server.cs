@@ -43,10 +43,12 @@ namespace Mimic.Actors
         public InventoryController InventoryControlUnit;
         /// <summary>What was sent to the clients in sight, newest last.</summary>
         public readonly List<object> Sent = [];
+        public readonly Dictionary<int, double> CooldownEnds = [];
 
         public VCreature() => InventoryControlUnit = new InventoryController(this);
 
         public void SendInSight(object message, bool includeSelf) => Sent.Add(message);
+        public void SetCooldown(int skillMasterID, float seconds) => CooldownEnds[skillMasterID] = Time.timeAsDouble + seconds;
     }
 
     public class VPlayer : VCreature { }
@@ -63,6 +65,7 @@ namespace Mimic.Actors
     public class EquipmentItemElement : ItemElement
     {
         public EquipPartsType PartsType = EquipPartsType.Craver;
+        public int Durability = 100;
         public int RemainAmount { get; private set; }
 
         public void SetAmount(int amount) => RemainAmount = amount;
@@ -76,6 +79,20 @@ namespace Mimic.Actors
 
         public Dictionary<int, ItemElement> GetAllItemElements() => items;
         public List<ItemInfo> GetInventoryInfos() => items.Values.Select(item => item.toItemInfo()).ToList();
+
+        /// <summary>A shot takes one from the held gun's magazine and is refused when it is empty.</summary>
+        public MsgErrorCode UseGauge()
+        {
+            if (items.GetValueOrDefault(CurrentInventorySlot) is not EquipmentItemElement { RemainAmount: > 0 } gun) return MsgErrorCode.NoBullet;
+            gun.SetAmount(gun.RemainAmount - 1);
+            return MsgErrorCode.SUCCESS;
+        }
+
+        /// <summary>Combat wear of the held weapon.</summary>
+        public void DecreaseDurability(int amount)
+        {
+            if (items.GetValueOrDefault(CurrentInventorySlot) is EquipmentItemElement held) held.Durability -= amount;
+        }
 
         /// <summary>Moves carried bullets of the reload skill's type into the magazine, up to MaxGauge.</summary>
         public MsgErrorCode HandleReloadWeapon()
@@ -118,5 +135,13 @@ namespace Mimic.Actors
             SkillInfo = skillInfo;
             AnimInfo = animInfo;
         }
+
+        /// <summary>A pellet: one more hit of the same use.</summary>
+        public SkillContextBaseInfo Copy() => (SkillContextBaseInfo)MemberwiseClone();
+
+        /// <summary>Whether a target at this distance and angle off the aim is inside the hit check's reach and cone.</summary>
+        public bool HitCheck(float distance, float offAngle, float reach, float angle) => distance <= reach && Math.Abs(offAngle) <= angle / 2;
+
+        public long CalcDamage() => SkillInfo.Damage;
     }
 }
