@@ -34,6 +34,7 @@ public sealed class Host
     {
         _ = Mod;
         Hub.s = new Hub();
+        Lobby.IsHost = true;
         Shotgun.SetAmount(2);
         Pistol.SetAmount(8);
         var items = Server.InventoryControlUnit.GetAllItemElements();
@@ -69,6 +70,14 @@ public sealed class Host
                 var entry = MelonPreferences.CreateCategory("ShotgunPlus").Entries.First(entry => entry.Identifier == words[1]);
                 entry.BoxedValue = Convert.ChangeType(words[2], entry.BoxedValue!.GetType(), CultureInfo.InvariantCulture);
                 return Show();
+            case "join":
+                // Another player hosts, and has published this text (or nothing) under the mod's name.
+                Lobby.IsHost = false;
+                Lobby.SetData("ShotgunPlus", words.ElementAtOrDefault(1));
+                return Show();
+            case "host":
+                Lobby.IsHost = true;
+                return Show();
             case "magazine": Shotgun.SetAmount(number); break;
             case "bullets": Shells.Count = number; break;
             case "hold": Server.InventoryControlUnit.CurrentInventorySlot = Actor.SelectedSlot = number; break;
@@ -82,7 +91,7 @@ public sealed class Host
                 Mod.OnUpdate();
                 return Show();
             case "show": return Show();
-            default: return "actions: set NAME VALUE, magazine N, bullets N, hold SLOT, target DISTANCE DEGREES, fire, reload, frame [SECONDS], show";
+            default: return "actions: set NAME VALUE, join [VERSION;NAME=VALUE;...], host, magazine N, bullets N, hold SLOT, target DISTANCE DEGREES, fire, reload, frame [SECONDS], show";
         }
         Hub.Main?.UpdateInventoryUI(Actor);
         return Show();
@@ -118,7 +127,7 @@ public sealed class Host
     public string Show()
     {
         var helper = Actor.Helper;
-        return $"magazine {Shotgun.RemainAmount}, bullets {Shells.Count}, durability {Shotgun.Durability}, slots [{string.Join(", ", Slots.Select(slot => slot.stackCount.text))}], "
+        return $"{(Lobby.IsHost ? "host" : "client")}, magazine {Shotgun.RemainAmount}, bullets {Shells.Count}, durability {Shotgun.Durability}, slots [{string.Join(", ", Slots.Select(slot => slot.stackCount.text))}], "
             + $"speeds puppet {PuppetAnimator.speed} weapon {WeaponAnimator.speed}, "
             + (helper.IsUsingSkill() ? $"casting {helper.currentCastingSkillMasterIdCached}" : "idle")
             + (Context is { } context ? $", context {context.SkillInfo.MasterID} range {context.SkillInfo.MaxRange}/{context.SkillInfo.AllowRange} length {context.AnimInfo.Length}"

@@ -59,6 +59,22 @@ public class ModTests
     }
 
     [Fact]
+    public void A_client_follows_its_host_and_is_native_without_one_of_this_version()
+    {
+        var host = Start("set AmmoMode 2");
+        Assert.Contains(";AmmoMode=2;", Lobby.GetData("ShotgunPlus"));
+        host.Do("join 1;Enabled=True;RangeMultiplier=2;AmmoMode=7");
+        host.Do("set RangeMultiplier 3");
+        host.Do("fire");
+        Assert.Equal((16f, "1"), (host.Context!.SkillInfo.MaxRange, host.Slots[0].stackCount.text));
+        host.Do("host");
+        host.Do("frame");
+        Assert.Equal("∞", host.Slots[0].stackCount.text);
+        foreach (var lobby in new[] { "join", "join 2;Enabled=True;RangeMultiplier=2" })
+            Assert.Equal(8f, Start("set RangeMultiplier 3", lobby, "fire").Context!.SkillInfo.MaxRange);
+    }
+
+    [Fact]
     public void Infinite_reserve_fills_the_magazine_without_taking_bullets_and_refuses_a_full_one()
     {
         var host = Start("reload");

@@ -23,6 +23,35 @@ namespace Mimic
 
     public class DataManager { public ExcelDataManager ExcelDataManager { get; } = new(); }
 
+    /// <summary>The session's lobby: whether this player hosts, and text that the host sets and every member reads.</summary>
+    public static class Lobby
+    {
+        private static readonly Dictionary<string, string> data = [];
+        private static bool isHost = true;
+
+        /// <summary>Raised when the host changes or sets its text.</summary>
+        public static event Action? Changed;
+
+        public static bool IsHost
+        {
+            get => isHost;
+            set
+            {
+                isHost = value;
+                Changed?.Invoke();
+            }
+        }
+
+        public static string? GetData(string key) => data.TryGetValue(key, out var value) ? value : null;
+
+        public static void SetData(string key, string? value)
+        {
+            if (value == null) data.Remove(key);
+            else data[key] = value;
+            Changed?.Invoke();
+        }
+    }
+
     /// <summary>The client's view of a slot, read from the host's own server.</summary>
     public class InventoryItem(ItemElement element)
     {
