@@ -11,7 +11,14 @@ using UnityEngine;
 
 var host = new Host();
 Console.WriteLine(host.Show());
-for (string? line; (line = Console.ReadLine()) != null;) Console.WriteLine("> " + line + "\n" + host.Do(line));
+for (string? line; (line = Console.ReadLine()) != null;) Console.WriteLine("> " + line + "\n" + Run(line));
+
+// A mistyped name or value is told, and the game goes on.
+string Run(string line)
+{
+    try { return host.Do(line); }
+    catch (Exception error) when (error is FormatException or InvalidOperationException) { return error.Message; }
+}
 
 /// <summary>A player holding the shotgun (slot 0) beside a pistol (1) and shells (2), all on the host's own server.</summary>
 public sealed class Host
@@ -67,7 +74,7 @@ public sealed class Host
         switch (words.FirstOrDefault())
         {
             case "set" when words.Length == 3:
-                var entry = MelonPreferences.CreateCategory("ShotgunPlus").Entries.First(entry => entry.Identifier == words[1]);
+                var entry = MelonPreferences.CreateCategory("ShotgunPlus").Entries.First(candidate => candidate.Identifier == words[1]);
                 entry.BoxedValue = Convert.ChangeType(words[2], entry.BoxedValue!.GetType(), CultureInfo.InvariantCulture);
                 return Show();
             case "join":

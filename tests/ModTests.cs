@@ -10,7 +10,7 @@ using Xunit;
 /// <summary>The mod is loaded and patched once per process; each test plays the example's host from the defaults.</summary>
 public class ModTests
 {
-    internal static Host Start(params string[] lines)
+    private static Host Start(params string[] lines)
     {
         foreach (var entry in MelonPreferences.CreateCategory("ShotgunPlus").Entries) entry.ResetToDefault();
         var host = new Host();
