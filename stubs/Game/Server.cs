@@ -98,8 +98,8 @@ namespace Mimic.Actors
         public MsgErrorCode HandleReloadWeapon()
         {
             var data = Hub.Data;
-            if (!items.TryGetValue(CurrentInventorySlot, out var held) || held is not EquipmentItemElement gun
-                || data.GetItemInfo(gun.ItemMasterID) is not ItemEquipmentInfo info || data.GetSkillInfo(info.ReloadSkillMasterID) is not { } skill)
+            if (items.GetValueOrDefault(CurrentInventorySlot) is not EquipmentItemElement gun || data.GetItemInfo(gun.ItemMasterID) is not ItemEquipmentInfo info
+                || data.GetSkillInfo(info.ReloadSkillMasterID) is not { } skill)
                 return MsgErrorCode.InvalidItem;
             if (gun.RemainAmount >= info.MaxGauge) return MsgErrorCode.FullMagazine;
             var loaded = gun.RemainAmount;
