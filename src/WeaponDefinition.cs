@@ -7,6 +7,10 @@ namespace WelteNia.Weapons;
 internal static class WeaponDefinition
 {
     private const int FireSkill = 13001, ReloadSkill = 13002;
+    /// <summary>
+    /// The preferences category and lobby key, so that each weapon's build keeps its own settings.
+    /// </summary>
+    internal const string Name = "ShotgunPlus";
 
     internal static int ItemId => 1300;
     internal static bool IsGun => true;

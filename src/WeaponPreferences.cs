@@ -55,8 +55,8 @@ internal static class WeaponPreferences
     {
         // Repeat calls return early so entries and event subscriptions are not registered twice.
         if (settings != null) return;
-        var category = MelonPreferences.CreateCategory("ShotgunPlus");
-        settings = new HostSettings("ShotgunPlus", 1);
+        var category = MelonPreferences.CreateCategory(WeaponDefinition.Name);
+        settings = new HostSettings(WeaponDefinition.Name, 1);
         enabled = Global("Enabled", true, "Enable this weapon's changes. Clients use native behavior when the host does not have this mod.");
         unbreakable = Global("Unbreakable", WeaponDefinition.IsBat, "Prevent combat durability loss for this weapon. Repairs and save values remain native.");
         if (WeaponDefinition.IsGun)
@@ -96,7 +96,7 @@ internal static class WeaponPreferences
     /// The description prefix marks the entry as host-controlled for the user.
     /// </summary>
     private static HostSetting<bool> Global(string key, bool initial, string description)
-        => settings!.Register(MelonPreferences.CreateCategory("ShotgunPlus").CreateEntry(key, initial,
+        => settings!.Register(MelonPreferences.CreateCategory(WeaponDefinition.Name).CreateEntry(key, initial,
             description: "Host setting, live. " + description), global: true);
 
     /// <summary>
@@ -104,7 +104,7 @@ internal static class WeaponPreferences
     /// minimum..maximum.
     /// </summary>
     private static HostSetting<float> Factor(string key, string description, float minimum = 0, float maximum = 10)
-        => settings!.Register(MelonPreferences.CreateCategory("ShotgunPlus").CreateEntry(key, 1f,
+        => settings!.Register(MelonPreferences.CreateCategory(WeaponDefinition.Name).CreateEntry(key, 1f,
             description: "Host setting, live for the next attack. 1 = native. " + description), 1f, value =>
             !float.IsNaN(value) && !float.IsInfinity(value) && value >= minimum && value <= maximum, global: true);
 }
